@@ -1,6 +1,5 @@
 using Mongoose.Common;
 using Mongoose.Common.Attributes;
-using Mongoose.Ews.Server.Authorization;
 using Mongoose.Ews.Server.Data;
 using Newtonsoft.Json;
 using SxL.Common;
