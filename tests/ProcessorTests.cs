@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.ServiceModel;
 using BRARETIA.SmartConnector.EnlightedEMExtension.EwsServer;
 using BRARETIA.SmartConnector.EnlightedEMExtension.Model;
@@ -84,13 +85,22 @@ public class ProcessorTests : IClassFixture<EmStandIn>
         Assert.Equal($"{{\"FloorsPath\":[\"{Floor3}\",\"{Floor5}\"]}}", ProcessorValueSource.Items.Single(x => x.Key == "PvFloorsList").Value);
 
         int folders = adapter.ContainerItems.Count();
-        _em.Write(d => d["floors"][0]["areas"][0]["name"] = "Lobby");
+        _em.Write(d =>
+        {
+            d["floors"][0]["areas"][0]["name"] = "Lobby";
+            d["floors"][0]["areas"][0]["sensors"][0]["energy"] = "100.5";
+        });
+        // A host culture with a decimal comma still reads the API's decimal points.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
         using (var periodic = Processor<EnlightedEmPeriodicProcessor>("periodic"))
         {
             periodic.Execute();
         }
+        CultureInfo.CurrentCulture = culture;
         Assert.Equal(folders, adapter.ContainerItems.Count());
         Assert.Equal("Lobby", adapter.ContainerItems.Single(x => x.AlternateId == Floor3 + "/Area-31").Name);
+        Assert.Equal(("100.5", "100.5", "12.5"), (Text(Floor3 + "/Area-31/Lighting - Area Energy Consumption"), Text(Floor3 + "/Area-31/Sensor-311/Energy Consumption"), Text(Floor3 + "/Area-31/Sensor-311/Power")));
     }
 
     [Fact]
@@ -104,7 +114,7 @@ public class ProcessorTests : IClassFixture<EmStandIn>
         {
             var area = d["floors"][0]["areas"][0];
             area["occupancyState"] = "0";
-            area["sensors"][0]["power"] = "20";
+            area["sensors"][0]["power"] = "20.5";
             area["sensors"][0]["temperature"] = "65";
             area["sensors"][0]["lastCommunicationTime"] = "9000";
             area["sensors"][1]["dimLevel"] = 90;
@@ -115,6 +125,8 @@ public class ProcessorTests : IClassFixture<EmStandIn>
         });
         var adapter = Connect("long");
 
+        // The pass runs under a host culture with a decimal comma.
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
         using var longRunning = Processor<EnlightedEmLongRunningProcessor>("long");
         var run = Task.Run(() => longRunning.Execute().ToList());
         // Floor 5's light level is the last value that a pass writes.
@@ -127,7 +139,7 @@ public class ProcessorTests : IClassFixture<EmStandIn>
 
         string Text(string alternateId) => Value(adapter, alternateId).Value;
         Assert.Equal("Unoccupied", Text(Floor3 + "/Area-31/Area Occupancy State"));
-        Assert.Equal(("20", "65", "9000", "90"), (Text(Floor3 + "/Area-31/Sensor-311/Power"), Text(Floor3 + "/Area-31/Sensor-311/Temperature"),
+        Assert.Equal(("20.5", "65", "9000", "90"), (Text(Floor3 + "/Area-31/Sensor-311/Power"), Text(Floor3 + "/Area-31/Sensor-311/Temperature"),
             Text(Floor3 + "/Area-31/Sensor-311/Last Communication Time"), Text(Floor3 + "/Area-31/Sensor-312/Light Level")));
         Assert.Equal("Fault; Sensors are not reporting data.", Text(Floor5 + "/Area-51/Area Occupancy State"));
         Assert.Equal(("30", "10"), (Text(Floor5 + "/Area-51/Sensor-511/Power"), Text(Floor5 + "/Area-51/Sensor-511/Light Level")));

@@ -13,6 +13,7 @@ using SxL.Common;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 
@@ -384,8 +385,8 @@ namespace BRARETIA.SmartConnector.EnlightedEMExtension.Processor
                     // Some new entities might be added and old ones can be removed. So performing an empty check
                     if (sensorPowerVal != null && sensorLastCommunicationTimeVal != null && sensorTemperatureVal != null)
                     {
-                        _ewsItemManager.DataAdapter.ModifyValueItemValue(sensorPowerVal, Convert.ToDouble(sensor?.Power));
-                        _ewsItemManager.DataAdapter.ModifyValueItemValue(sensorTemperatureVal, Convert.ToDouble(sensor?.Temperature));
+                        _ewsItemManager.DataAdapter.ModifyValueItemValue(sensorPowerVal, Convert.ToDouble(sensor?.Power, CultureInfo.InvariantCulture));
+                        _ewsItemManager.DataAdapter.ModifyValueItemValue(sensorTemperatureVal, Convert.ToDouble(sensor?.Temperature, CultureInfo.InvariantCulture));
                         _ewsItemManager.DataAdapter.ModifyValueItemValue(sensorLastCommunicationTimeVal, sensor?.LastCommunicationTime);
                     }
                 }

@@ -12,6 +12,7 @@ using Newtonsoft.Json;
 using SxL.Common;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 
@@ -223,7 +224,7 @@ namespace BRARETIA.SmartConnector.EnlightedEMExtension.Processor
                     AreaEnergyConsumption energyValue = helper.GetAreaEnergyConsumption(area.Id).Result;
                     // An empty or null reading is published as 0.0 rather than skipped;
                     // non-numeric text throws.
-                    EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, areaFolder, EwsValueTypeEnum.Double, "Lighting - Area Energy Consumption", !String.IsNullOrEmpty(energyValue.EnergyLighting) ? Convert.ToDouble(energyValue.EnergyLighting) : 0.0, "Wh");
+                    EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, areaFolder, EwsValueTypeEnum.Double, "Lighting - Area Energy Consumption", !String.IsNullOrEmpty(energyValue.EnergyLighting) ? Convert.ToDouble(energyValue.EnergyLighting, CultureInfo.InvariantCulture) : 0.0, "Wh");
 
                     string areaOccupancy = helper.GetAreaOccupancyState(area.Id).Result;
                     EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, areaFolder, EwsValueTypeEnum.String, "Area Occupancy State", areaOccupancy, "");
@@ -274,13 +275,13 @@ namespace BRARETIA.SmartConnector.EnlightedEMExtension.Processor
                             EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, sensorFolder, EwsValueTypeEnum.String, "Name", sensorDetail.Name, "");
                             // Numeric fields fall back to 0.0 when empty; the published units are
                             // W, °F, % and Wh.
-                            EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, sensorFolder, EwsValueTypeEnum.Double, "Power", !String.IsNullOrEmpty(sensorDetail.Power) ? Convert.ToDouble(sensorDetail.Power) : 0.0, "W");
-                            EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, sensorFolder, EwsValueTypeEnum.Double, "Temperature", !String.IsNullOrEmpty(sensorDetail.Temperature) ? Convert.ToDouble(sensorDetail.Temperature) : 0.0, "°F");
-                            EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, sensorFolder, EwsValueTypeEnum.Double, "Light Level", !String.IsNullOrEmpty(sensorDetail.LightLevel) ? Convert.ToDouble(sensorDetail.LightLevel) : 0.0, "%");
+                            EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, sensorFolder, EwsValueTypeEnum.Double, "Power", !String.IsNullOrEmpty(sensorDetail.Power) ? Convert.ToDouble(sensorDetail.Power, CultureInfo.InvariantCulture) : 0.0, "W");
+                            EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, sensorFolder, EwsValueTypeEnum.Double, "Temperature", !String.IsNullOrEmpty(sensorDetail.Temperature) ? Convert.ToDouble(sensorDetail.Temperature, CultureInfo.InvariantCulture) : 0.0, "°F");
+                            EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, sensorFolder, EwsValueTypeEnum.Double, "Light Level", !String.IsNullOrEmpty(sensorDetail.LightLevel) ? Convert.ToDouble(sensorDetail.LightLevel, CultureInfo.InvariantCulture) : 0.0, "%");
                             EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, sensorFolder, EwsValueTypeEnum.String, "Last Communication Time", sensorDetail.LastCommunicationTime, "");
 
                             SensorEnergy energyValue = helper.GetSensorEnergyConsumption(areaSensor.Id).Result;
-                            EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, sensorFolder, EwsValueTypeEnum.Double, "Energy Consumption", !String.IsNullOrEmpty(energyValue.SensorEnergyConsumption) ? Convert.ToDouble(energyValue.SensorEnergyConsumption) : 0.0, "Wh");
+                            EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, sensorFolder, EwsValueTypeEnum.Double, "Energy Consumption", !String.IsNullOrEmpty(energyValue.SensorEnergyConsumption) ? Convert.ToDouble(energyValue.SensorEnergyConsumption, CultureInfo.InvariantCulture) : 0.0, "Wh");
                         }
                     }
                 }
@@ -311,10 +312,11 @@ namespace BRARETIA.SmartConnector.EnlightedEMExtension.Processor
                 newProcessorValue.Value = JsonConvert.SerializeObject(floors);
                 ProcessorValueSource.Save();
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                // Logged and swallowed, so a failure here does not fail the run.
-                Logger.LogError(LogCategory.Processor, "Failed to create processor values for areas");
+                // Logged and rethrown, so the run fails when the floor list is not stored.
+                Logger.LogError(LogCategory.Processor, "Failed to create processor values for areas", e);
+                throw;
             }
         }
 

@@ -36,10 +36,10 @@ namespace BRARETIA.EnlightedEM.API.Wrapper.Services
             try
             {
                 HttpClientHandler handler = new HttpClientHandler();
-                // A proxy is configured when either the address or the port is set. The two are
-                // joined as "address:port" to form the proxy Uri, so the address must include a
+                // A proxy is configured only when both the address and the port are set. The two
+                // are joined as "address:port" to form the proxy Uri, so the address must include a
                 // scheme for the Uri to parse.
-                if (!string.IsNullOrEmpty(_enlightedEmRequest.ProxyAddress) || !string.IsNullOrEmpty(_enlightedEmRequest.ProxyPortNumber))
+                if (!string.IsNullOrEmpty(_enlightedEmRequest.ProxyAddress) && !string.IsNullOrEmpty(_enlightedEmRequest.ProxyPortNumber))
                 {
                     var proxy = new WebProxy()
                     {
