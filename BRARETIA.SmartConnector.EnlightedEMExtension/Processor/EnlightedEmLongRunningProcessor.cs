@@ -22,7 +22,7 @@ namespace BRARETIA.SmartConnector.EnlightedEMExtension.Processor
     public class EnlightedEmLongRunningProcessor : EnlightedEmProcessorBase, ILongRunningProcess
     {
         private List<Prompt> _prompts;
-        private EnlightedEmService _helper;
+        private EnlightedEmService _enlightedEmService;
         private EwsItemManager _ewsItemManager;
         private bool _isProcessing;
 
@@ -43,7 +43,7 @@ namespace BRARETIA.SmartConnector.EnlightedEMExtension.Processor
                     ProxyPortNumber = ProxyPortNumber,
                 };
 
-                _helper = new EnlightedEmService(requestData);
+                _enlightedEmService = new EnlightedEmService(requestData);
 
                 // When the service is unreachable, the processor returns a prompt without starting
                 // the EWS server or the loop.
@@ -210,11 +210,11 @@ namespace BRARETIA.SmartConnector.EnlightedEMExtension.Processor
                         /*skipping floor 5 as the application is doing delete first insert in our EwsSqlWithEf dataAdaptor, 
                          this is causing a lot of packet size issue*/
 
-                        var sensorDetailsByFloor = _helper.GetAreaOccupancyByFloor(floorId).Result;
+                        var areaOccupancyByFloor = _enlightedEmService.GetAreaOccupancyByFloor(floorId).Result;
 
-                        if (sensorDetailsByFloor != null)
+                        if (areaOccupancyByFloor != null)
                         {
-                            UpdateAreaOccupancyByFloor(floorFromEmEws, sensorDetailsByFloor);
+                            UpdateAreaOccupancyByFloor(floorFromEmEws, areaOccupancyByFloor);
                         }
                     }
                 }
@@ -231,8 +231,7 @@ namespace BRARETIA.SmartConnector.EnlightedEMExtension.Processor
         {
             try
             {
-                EwsContainerItem floorFromEmEws = floorFolder;
-                var workSpaces = floorFromEmEws?.ContainerItems;
+                var workSpaces = floorFolder?.ContainerItems;
                 foreach (AreaOccupancyDetails area in areaOccupancyList)
                 {
                     // An area is matched by comparing the "Area Id" value with the service's area
@@ -336,7 +335,7 @@ namespace BRARETIA.SmartConnector.EnlightedEMExtension.Processor
                     // update for every later floor in the list.
                     var floorId = floor.Substring(lastIndex, floor.Length - lastIndex).Split('-')[1];
 
-                    var sensorDetailsByFloor = _helper.GetSensorDetailsByFloor(floorId).Result;
+                    var sensorDetailsByFloor = _enlightedEmService.GetSensorDetailsByFloor(floorId).Result;
 
                     if (sensorDetailsByFloor != null)
                     {
@@ -359,10 +358,10 @@ namespace BRARETIA.SmartConnector.EnlightedEMExtension.Processor
             {
                 // Getting Sensors folder by floor
                 List<EwsContainerItem> sensorContainers = new List<EwsContainerItem>();
-                IList<EwsContainerItem> floorFromEmEws = floorFolder?.ContainerItems;
-                if(floorFromEmEws != null)
+                IList<EwsContainerItem> areaFolders = floorFolder?.ContainerItems;
+                if(areaFolders != null)
                 {
-                    foreach (EwsContainerItem container in floorFromEmEws)
+                    foreach (EwsContainerItem container in areaFolders)
                     {
                         // This flattens the children of every child of the floor, such as the
                         // sensors under each sensor folder, into one list. The list is searched
@@ -413,7 +412,7 @@ namespace BRARETIA.SmartConnector.EnlightedEMExtension.Processor
                 while (pageNum > 0)
                 {
                     Logger.LogDebug(LogCategory.Processor, $"For Floor - {floorId} :: Page Number - {pageNum}");
-                    var sensorDimLevelByFloor = _helper.GetSensorDimLevelsByFloor(floorId, pageNum).Result;
+                    var sensorDimLevelByFloor = _enlightedEmService.GetSensorDimLevelsByFloor(floorId, pageNum).Result;
                     UpdateSensorsDimLevel(sensorContainers, sensorDimLevelByFloor);
                     // A null response throws NullReferenceException here, and the catch ends
                     // paging for this floor only.

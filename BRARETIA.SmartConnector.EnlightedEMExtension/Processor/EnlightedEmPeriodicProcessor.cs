@@ -28,7 +28,7 @@ namespace BRARETIA.SmartConnector.EnlightedEMExtension.Processor
         #region Private Members
 
         private List<Prompt> _prompts;
-        private EnlightedEmService helper;
+        private EnlightedEmService _enlightedEmService;
         List<string> floorsList;
 
         #endregion
@@ -52,7 +52,7 @@ namespace BRARETIA.SmartConnector.EnlightedEMExtension.Processor
                     ProxyPortNumber = ProxyPortNumber
                 };
 
-                helper = new EnlightedEmService(enlightedEmRequest);
+                _enlightedEmService = new EnlightedEmService(enlightedEmRequest);
 
                 // Reading IsConnected builds the data adapter, connecting to an existing server or
                 // creating one; a null adapter ends the run with a MayNotContinue prompt.
@@ -143,11 +143,11 @@ namespace BRARETIA.SmartConnector.EnlightedEMExtension.Processor
 
                 // Blocks on the async call with Result; a failure surfaces as an
                 // AggregateException caught below.
-                GetAllFloors floors = helper.GetAllFloors().Result;
+                GetAllFloors floors = _enlightedEmService.GetAllFloors().Result;
                 // Reset on every run so the saved floor list holds only floors returned this time.
                 floorsList = new List<string>();
 
-                CompanyDetails company = helper.GetCompanyDetails().Result;
+                CompanyDetails company = _enlightedEmService.GetCompanyDetails().Result;
 
                 foreach (FloorDetails floor in floors.FloorDetailsList)
                 {
@@ -208,7 +208,7 @@ namespace BRARETIA.SmartConnector.EnlightedEMExtension.Processor
             try
             {
                 Logger.LogDebug("BRARETIA.SmartConnector.EnlightedEMExtension.Processor - Creating All Areas Data");
-                List<AreaDetails> list = helper.GetAllAreas(floorId).Result;
+                List<AreaDetails> list = _enlightedEmService.GetAllAreas(floorId).Result;
 
                 foreach (AreaDetails area in list)
                 {
@@ -221,15 +221,15 @@ namespace BRARETIA.SmartConnector.EnlightedEMExtension.Processor
                     // aborts the run.
                     EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, areaFolder, EwsValueTypeEnum.Boolean, "Zone Sensor Enable", Convert.ToBoolean(area.ZoneSensorEnable), "");
 
-                    AreaEnergyConsumption energyValue = helper.GetAreaEnergyConsumption(area.Id).Result;
+                    AreaEnergyConsumption energyValue = _enlightedEmService.GetAreaEnergyConsumption(area.Id).Result;
                     // An empty or null reading is published as 0.0 rather than skipped;
                     // non-numeric text throws.
                     EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, areaFolder, EwsValueTypeEnum.Double, "Lighting - Area Energy Consumption", !String.IsNullOrEmpty(energyValue.EnergyLighting) ? Convert.ToDouble(energyValue.EnergyLighting, CultureInfo.InvariantCulture) : 0.0, "Wh");
 
-                    string areaOccupancy = helper.GetAreaOccupancyState(area.Id).Result;
+                    string areaOccupancy = _enlightedEmService.GetAreaOccupancyState(area.Id).Result;
                     EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, areaFolder, EwsValueTypeEnum.String, "Area Occupancy State", areaOccupancy, "");
 
-                    AreaOutage areaOutage = helper.GetAreaOutage(area.Id).Result;
+                    AreaOutage areaOutage = _enlightedEmService.GetAreaOutage(area.Id).Result;
 
                     // Counts default to 0 when the API returns no value; non-integer text throws.
                     EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, areaFolder, EwsValueTypeEnum.Integer, "Total Sensors", !String.IsNullOrEmpty(areaOutage.TotalSensors) ? Convert.ToInt32(areaOutage.TotalSensors) : 0, "");
@@ -256,7 +256,7 @@ namespace BRARETIA.SmartConnector.EnlightedEMExtension.Processor
             {
                 Logger.LogDebug("BRARETIA.SmartConnector.EnlightedEMExtension.Processor - Creating sensors data");
 
-                List<AreaSensor> list = helper.GetAreaSensors(areaId).Result;
+                List<AreaSensor> list = _enlightedEmService.GetAreaSensors(areaId).Result;
 
                 // A null sensor list is treated as an area without sensors.
                 if (list != null)
@@ -265,7 +265,7 @@ namespace BRARETIA.SmartConnector.EnlightedEMExtension.Processor
                     {
                         // One detail call and one energy call per sensor, so the run makes two API
                         // requests for every sensor.
-                        SensorDetails sensorDetail = helper.GetSensorDetails(areaSensor.Id).Result;
+                        SensorDetails sensorDetail = _enlightedEmService.GetSensorDetails(areaSensor.Id).Result;
 
                         if (sensorDetail != null)
                         {
@@ -280,7 +280,7 @@ namespace BRARETIA.SmartConnector.EnlightedEMExtension.Processor
                             EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, sensorFolder, EwsValueTypeEnum.Double, "Light Level", !String.IsNullOrEmpty(sensorDetail.LightLevel) ? Convert.ToDouble(sensorDetail.LightLevel, CultureInfo.InvariantCulture) : 0.0, "%");
                             EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, sensorFolder, EwsValueTypeEnum.String, "Last Communication Time", sensorDetail.LastCommunicationTime, "");
 
-                            SensorEnergy energyValue = helper.GetSensorEnergyConsumption(areaSensor.Id).Result;
+                            SensorEnergy energyValue = _enlightedEmService.GetSensorEnergyConsumption(areaSensor.Id).Result;
                             EwsHelperMethods.AddOrUpdateValueItem(DataAdapter, sensorFolder, EwsValueTypeEnum.Double, "Energy Consumption", !String.IsNullOrEmpty(energyValue.SensorEnergyConsumption) ? Convert.ToDouble(energyValue.SensorEnergyConsumption, CultureInfo.InvariantCulture) : 0.0, "Wh");
                         }
                     }
